@@ -124,9 +124,7 @@ namespace CyveVio
 
         public void SubmitJira()
         {
-            // The summary check includes the prefix, so a non-empty prefix lets an empty summary
-            // field pass.
-            if (string.IsNullOrEmpty(GetSummaryText()) || string.IsNullOrEmpty(GetDescriptionText())) { return; }
+            if (string.IsNullOrEmpty(Summary.text) || string.IsNullOrEmpty(GetDescriptionText())) { return; }
             // PNG encoding and the custom fields are gathered here on the main thread, because
             // Unity objects cannot be used from the worker thread.
             byte[] screenshotData = m_CreatedTexture.EncodeToPNG();
