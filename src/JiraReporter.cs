@@ -32,7 +32,7 @@ namespace CyveVio
         protected abstract string GetProjectKey();
         protected abstract void OnPopupShow();
         protected abstract void OnPopupClosed();
-        protected abstract List<JiraRestLibrary.JiraRest.CustomField> GetCustomFields();
+        protected abstract List<CustomField> GetCustomFields();
         protected abstract string[] GetAttachmentPaths();
         protected abstract string GetSummaryPrefix();
 
